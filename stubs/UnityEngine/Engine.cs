@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -57,6 +58,7 @@ namespace UnityEngine
 		public static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		public static bool quit;
 		internal static string m_nextScene;
+		private static HashSet<(Collider2D, Collider2D)> m_contacts = new HashSet<(Collider2D, Collider2D)>();
 
 		public static void print(string line)
 		{
@@ -68,6 +70,7 @@ namespace UnityEngine
 		public static void load(string name)
 		{
 			roots.Clear();
+			m_contacts.Clear();
 			m_nextScene = null;
 			print("scene " + name);
 			scenes[name]();
@@ -93,8 +96,50 @@ namespace UnityEngine
 			}
 			foreach (var b in behaviours)
 				b.send("Update");
+			collide();
 			if (m_nextScene != null)
 				load(m_nextScene);
+		}
+
+		/// <summary>Calls OnTriggerEnter2D on both objects when the boxes of two objects with
+		/// different roots start to overlap.</summary>
+		private static void collide()
+		{
+			var boxes = new List<Collider2D>();
+			foreach (var o in active())
+				boxes.AddRange(o.m_components.OfType<Collider2D>());
+			var contacts = new HashSet<(Collider2D, Collider2D)>();
+			for (int i = 0; i < boxes.Count; i++)
+			{
+				for (int j = i + 1; j < boxes.Count; j++)
+				{
+					Collider2D a = boxes[i], b = boxes[j];
+					Vector3 pa = a.transform.position, pb = b.transform.position;
+					if (root(a) == root(b) || Math.Abs(pa.x - pb.x) >= (a.width + b.width) / 2 || Math.Abs(pa.y - pb.y) >= (a.height + b.height) / 2)
+						continue;
+					contacts.Add((a, b));
+					if (!m_contacts.Contains((a, b)))
+					{
+						enter(a, b);
+						enter(b, a);
+					}
+				}
+			}
+			m_contacts = contacts;
+		}
+
+		private static void enter(Collider2D box, Collider2D other)
+		{
+			foreach (var b in box.gameObject.m_components.OfType<MonoBehaviour>())
+				b.send("OnTriggerEnter2D", other);
+		}
+
+		private static Transform root(Component c)
+		{
+			var t = c.transform;
+			while (t.parent != null)
+				t = t.parent;
+			return t;
 		}
 
 		/// <summary>The scene's objects that are active, with their parents.</summary>
