@@ -83,9 +83,7 @@ namespace UnityEngine
 			Input.m_keys = keys;
 			var behaviours = new List<MonoBehaviour>();
 			foreach (var o in active())
-				foreach (var c in o.m_components)
-					if (c is MonoBehaviour b)
-						behaviours.Add(b);
+				behaviours.AddRange(o.m_components.OfType<MonoBehaviour>());
 			foreach (var b in behaviours)
 			{
 				if (!b.m_started)
