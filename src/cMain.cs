@@ -253,8 +253,11 @@ public class cMain : MonoBehaviour
 
 			if (pos.x <= m_groundLeft)
 			{
-				// Moves the piece behind the last one moved, keeping the 3.33 spacing.
+				// Moves the piece behind the last one moved, keeping the 3.33 spacing; a last piece
+				// later in the array has not scrolled yet in this frame.
 				pos.x = m_grounds[m_lastGroundIndex].transform.position.x + m_groundSize;
+				if (m_lastGroundIndex > i)
+					pos.x -= scrollSpeed * Time.deltaTime;
 				m_lastGroundIndex = i;
 			}
 
@@ -273,6 +276,8 @@ public class cMain : MonoBehaviour
 			{
 				// Recycled tubes keep 3-unit spacing and get a new height.
 				pos.x = m_tubes[m_lastTubeIndex].transform.position.x + 3;
+				if (m_lastTubeIndex > i)
+					pos.x -= scrollSpeed * Time.deltaTime;
 				pos.y = Random.Range(0.0f, -2);
 				m_lastTubeIndex = i;
 			}

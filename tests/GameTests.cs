@@ -140,12 +140,12 @@ public class GameTests : IDisposable
 	public void groundAndTubesComeBackAtTheEnd()
 	{
 		frames(1);
-		Assert.Equal(-4 + 3 * 3.33f, find("ground0").transform.position.x, 1);
+		Assert.Equal(find("ground2").transform.position.x + 3.33f, find("ground0").transform.position.x, 4);
 		startGame();
 		var all = tubes();
 		float y = all[0].transform.position.y;
 		fly(4);
-		Assert.Equal(all[9].transform.position.x + 3, all[0].transform.position.x, 0.05);
+		Assert.Equal(all[9].transform.position.x + 3, all[0].transform.position.x, 4);
 		Assert.NotEqual(y, all[0].transform.position.y);
 	}
 
