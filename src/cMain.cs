@@ -233,7 +233,7 @@ public class cMain : MonoBehaviour
 
 			m_winGameOver.SetActive (true);
 			printScoresWinDead (cGlobal.score, m_scoresImgsWinDead);
-			printScoresWinDead (bestScore, m_bscoresImgsWinDead);
+			printScoresWinDead (System.Math.Max(cGlobal.score, bestScore), m_bscoresImgsWinDead);
 			showMedals (cGlobal.score, bestScore);
 
 			m_uiGetReady.SetActive(false);

@@ -194,11 +194,12 @@ public class GameTests : IDisposable
 		startGame();
 		fly(1);
 		frames(200);
-		Assert.Contains("image windowBest0: smallDigit0", Engine.lines);
+		Assert.Contains("image windowBest0: smallDigit1", Engine.lines);
 		Assert.Contains("image medalSlot: medal0", Engine.lines);
 		Assert.Contains("<best>1</best>", File.ReadAllText(Path.Combine(m_dir, "bestScore.xml")));
 
 		Engine.load("test");
+		Engine.lines.Clear();
 		startGame();
 		frames(60);
 		Assert.Contains("image windowBest0: smallDigit1", Engine.lines);
