@@ -25,8 +25,6 @@ public class cMain : MonoBehaviour
 	public  GameObject[] m_tubePrefab;
 	public  GameObject[] m_skies;
 	
-	private int m_curBirdSprite = 0;	
-	private float m_timeToAnim = 0;
 	private float m_groundLeft = -4;
 	private float m_groundSize = 3.33f;
 	private float m_scrollSpeed = 1;
