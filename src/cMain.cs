@@ -74,10 +74,8 @@ public class cMain : MonoBehaviour
 
 		for (int i = 0; i < m_grounds.Length; i++)
 		{
-			Vector3 groundPos = m_grounds[i].transform.position;
 			// Pieces sit one size apart: -4, -0.67, 2.66 for three grounds.
-			groundPos = new Vector3(m_groundLeft + i * m_groundSize, 0, 0);
-			m_grounds[i].transform.position = groundPos;
+			m_grounds[i].transform.position = new Vector3(m_groundLeft + i * m_groundSize, 0, 0);
 		}
 
 		m_lastGroundIndex = m_grounds.Length - 1;
@@ -389,8 +387,7 @@ public class cMain : MonoBehaviour
 		// A missing file, bad XML or non-number leaves the best at 0.
 		try
 		{
-			StreamReader sr = null;
-			sr  = new StreamReader (filename);
+			StreamReader sr = new StreamReader (filename);
 			string text = sr.ReadToEnd ();
 			sr.Close ();
 
