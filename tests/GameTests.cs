@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The jobs of shared/design.md, played on the scenes that example/Program.cs builds.
+/// <summary>The game played on the scenes that example/Program.cs builds.
 /// The engine stand-in is static, so all tests stay in this one class and run one at a time.</summary>
 public class GameTests : IDisposable
 {
